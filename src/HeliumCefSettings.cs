@@ -1,0 +1,11 @@
+using CefSharp;
+
+namespace CefSharpServer
+{
+    public class HeliumCefSettings : CefSharp.CefSettingsBase
+    {
+        public HeliumCefSettings()
+        {
+        }
+    }
+}
