@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using CefSharp;
 using Utilities;
 
@@ -42,6 +44,11 @@ namespace CefSharpServer
                 return false;
             }
             return left.IsValid && right.IsValid && left.Identifier == right.Identifier;
+        }
+
+        public static Task<JavascriptResponse> EvaluateJavaScript(this IFrame frame, string script, int timeout = 30000)
+        {
+            return frame.EvaluateScriptAsync(script, TimeSpan.FromMilliseconds(timeout));
         }
     }
 }

@@ -11,6 +11,7 @@ using System.Text;
 using CefSharp.WinForms;
 using CefSharpShared;
 using CefSharpShared.Net;
+using HttpRequest = CefSharpShared.Net.HttpRequest;
 
 namespace CefSharpServer
 {

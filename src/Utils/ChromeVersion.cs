@@ -117,7 +117,7 @@ namespace CefSharpServer.Utils
 
     private static readonly object Locker = new object();
 
-    private const string CHROME_VERSION_URL = "http://omahaproxy.appspot.com/all.json";
+    public static string CHROME_VERSION_URL = "http://omahaproxy.appspot.com/all.json";
     private const int TIMEOUT_SEC = 20;
     private const string PATH = "chrome_version.xml";
     private const int UPDATE_DAYS = 10;

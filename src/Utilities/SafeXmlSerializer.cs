@@ -1,0 +1,26 @@
+using System.IO;
+using System.Xml.Serialization;
+
+namespace Utilities
+{
+    public static class SafeXmlSerializer
+    {
+        /// <summary>
+        /// Writes to a temporary file first, so a failed write leaves the old file whole.
+        /// </summary>
+        public static void Serialize<T>(T obj, string path)
+        {
+            var temporaryPath = path + ".tmp";
+            using (var stream = File.Create(temporaryPath))
+                new XmlSerializer(typeof(T)).Serialize(stream, obj);
+            File.Copy(temporaryPath, path, true);
+            File.Delete(temporaryPath);
+        }
+
+        public static T Deserialize<T>(string path)
+        {
+            using (var stream = File.OpenRead(path))
+                return (T)new XmlSerializer(typeof(T)).Deserialize(stream);
+        }
+    }
+}
