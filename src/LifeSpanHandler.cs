@@ -34,7 +34,7 @@ namespace CefSharpServer
                 case PopupBehavior.RedirectSameWindow:
                     LoadPage?.Invoke(targetUrl);
                     return true;
-                case PopupBehavior.Allow:
+                case PopupBehavior.Block:
                     return true;
                 default:
                     return false;
