@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 using CefSharp;
 using Utilities;
@@ -29,7 +31,9 @@ namespace CefSharpServer.Tests
                 Assert.Equal("helium://start", browser.ChromeBrowser.GetMainFrame().Url);
                 scrapingBrowser.BrowserSize = new Size(10, 10);
                 Assert.Equal(new Size(300, 200), scrapingBrowser.BrowserSize);
-                Assert.Throws<System.InvalidOperationException>(() => browser.CreateBrowser("helium://start", null));
+                using (var image = Image.FromStream(new MemoryStream(Convert.FromBase64String(scrapingBrowser.JSObject.screenshot()))))
+                    Assert.Equal(new Size(300, 200), image.Size);
+                Assert.Throws<InvalidOperationException>(() => browser.CreateBrowser("helium://start", null));
             }
         }
 
