@@ -7,7 +7,6 @@ namespace Utilities
     /// </summary>
     public interface IErrorMonad<T>
     {
-        bool IsError { get; }
         T Value { get; }
         Exception Error { get; }
     }
@@ -26,7 +25,6 @@ namespace Utilities
 
         private class Result<T> : IErrorMonad<T>
         {
-            public bool IsError => Error != null;
             public T Value { get; }
             public Exception Error { get; }
 

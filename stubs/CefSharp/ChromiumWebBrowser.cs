@@ -36,7 +36,6 @@ namespace CefSharp.WinForms
 
         public string Address { get; private set; }
         public RequestContext RequestContext { get; set; }
-        public bool IsBrowserInitialized => Browser != null;
         public IRequestHandler RequestHandler { get; set; }
         public ILifeSpanHandler LifeSpanHandler { get; set; }
         public IContextMenuHandler MenuHandler { get; set; }

@@ -61,7 +61,7 @@ namespace CefSharpShared.Crawling.CommonCrawl
                     using (var record = new MemoryStream())
                     {
                         await gzip.CopyToAsync(record);
-                        return new CommonCrawlPage(capture.Url, WarcRecord.Parse(record.ToArray()));
+                        return new CommonCrawlPage(WarcRecord.Parse(record.ToArray()));
                     }
                 }
             }
@@ -69,9 +69,6 @@ namespace CefSharpShared.Crawling.CommonCrawl
 
         private class IndexEntry
         {
-            [JsonProperty("url")]
-            public string Url { get; set; }
-
             [JsonProperty("filename")]
             public string FileName { get; set; }
 
@@ -85,12 +82,10 @@ namespace CefSharpShared.Crawling.CommonCrawl
 
     public class CommonCrawlPage
     {
-        public string Url { get; }
         public WarcRecord Warc { get; }
 
-        public CommonCrawlPage(string url, WarcRecord warc)
+        public CommonCrawlPage(WarcRecord warc)
         {
-            Url = url;
             Warc = warc;
         }
     }
