@@ -36,8 +36,8 @@ namespace CefSharpServer
                         // An empty FileName falls back to the name suggested by the server.
                         DownloadedFileName = string.IsNullOrEmpty(FileName) ? downloadItem.SuggestedFileName : FileName;
                         // A numbered free name is used, so existing files are never overwritten.
-                        // DownloadedFileName stays unnumbered, though.
                         var path = FileUtils.CreateNextAvailableFile(Path.Combine(DownloadFolder, DownloadedFileName));
+                        DownloadedFileName = Path.GetFileName(path);
                         callback.Continue(path, showDialog: false);
                     }
                     catch (Exception e)

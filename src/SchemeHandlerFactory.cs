@@ -41,7 +41,7 @@ namespace CefSharpServer
                             {
                                 if (CustomPaths.TryGetValue(uri.Segments[1].Replace("/", ""), out var basePath))
                                 {
-                                    var fileName = string.Join("", uri.Segments.Skip(2));
+                                    var fileName = Uri.UnescapeDataString(string.Join("", uri.Segments.Skip(2)));
                                     var filePath = Path.Combine(basePath, fileName);
                                     if (!IsInsideFolder(basePath, filePath))
                                         break;

@@ -66,7 +66,7 @@ namespace CefSharpServer
         {
             bytesSkipped = bytesToSkip;
             Stream.Seek(bytesToSkip, SeekOrigin.Current);
-            return false;
+            return true;
         }
 
         public bool Read(Stream dataOut, out int bytesRead, IResourceReadCallback callback)

@@ -23,6 +23,11 @@ namespace CefSharpServer.Tests
             var pixel = Serve("helium://pixel");
             Assert.Equal(200, pixel.Response.StatusCode);
             Assert.Contains("PNG", pixel.Body);
+            var skipping = new FakeImageResourceHandler();
+            var rest = new byte[1024];
+            skipping.Open(null, out _, new Callback());
+            Assert.Equal((true, 8L, true, 59, "IHDR"), (skipping.Skip(8, out var skipped, null), skipped,
+                skipping.Read(new MemoryStream(rest), out var read, new Callback()), read, System.Text.Encoding.ASCII.GetString(rest, 4, 4)));
 
             var error = Serve("helium://error?url=http%3A%2F%2Fexample.com%2F&code=404&msg=Missing");
             Assert.Contains("Could not load <span class=\"link\">http://example.com/</span>", error.Body);
@@ -36,6 +41,7 @@ namespace CefSharpServer.Tests
         {
             var folder = TestHost.NewFolder();
             File.WriteAllText(Path.Combine(folder, "index.html"), "<p>custom</p>");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "docs")).FullName, "read me.txt"), "escaped");
             var outside = Path.Combine(TestHost.NewFolder(), "secret.txt");
             File.WriteAllText(outside, "secret");
             var name = Path.GetFileName(folder);
@@ -43,6 +49,7 @@ namespace CefSharpServer.Tests
 
             var page = Serve($"helium://custom/{name}/index.html");
             Assert.Equal(("<p>custom</p>", "text/html", "no-cache"), (page.Body, page.Response.MimeType, page.Response.Headers["Cache-Control"]));
+            Assert.Equal("escaped", Serve($"helium://custom/{name}/docs/read%20me.txt").Body);
             Assert.Contains("Starting Page", Serve($"helium://custom/{name}/{outside}").Body);
         }
 

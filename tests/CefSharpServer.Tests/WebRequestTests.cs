@@ -107,7 +107,7 @@ namespace CefSharpServer.Tests
             handler.OnDownloadUpdated(null, null, new DownloadItem { IsInProgress = true }, null);
             Assert.False(completion.Task.IsCompleted);
             handler.OnDownloadUpdated(null, null, new DownloadItem { IsInProgress = false }, null);
-            Assert.Equal("report.pdf", completion.Task.Result);
+            Assert.Equal("report (1).pdf", completion.Task.Result);
 
             var failed = new TaskCompletionSource<string>();
             new DisposableDownloadHandler(Folder, null, failed).OnDownloadUpdated(null, null, new DownloadItem(), null);
