@@ -22,12 +22,13 @@ namespace Example
         {
             var url = new Arguments(args)["url"] ?? "helium://start";
 
+            var feed = new ChromeVersionFeed(new Dictionary<string, Dictionary<string, string>> { ["win64"] = new Dictionary<string, string> { ["stable"] = "120.0.6099.71" } });
             // The browser version feed is served on this machine.
-            using (var feed = new ChromeVersionFeed(new Dictionary<string, Dictionary<string, string>> { ["win64"] = new Dictionary<string, string> { ["stable"] = "120.0.6099.71" } }))
+            ChromeVersion.CHROME_VERSION_URL = feed.Url + "/all.json";
+
+            using (feed)
             using (var offscreen = new OffscreenBrowser(DummyBrowserContext.Instance))
             {
-                ChromeVersion.CHROME_VERSION_URL = feed.Url + "/all.json";
-
                 var requestContext = new RequestContext();
                 new SchemeHandlerFactory().Register(requestContext);
 
