@@ -13,8 +13,11 @@ namespace Utilities
             var temporaryPath = path + ".tmp";
             using (var stream = File.Create(temporaryPath))
                 new XmlSerializer(typeof(T)).Serialize(stream, obj);
-            File.Copy(temporaryPath, path, true);
-            File.Delete(temporaryPath);
+            // Replacing by rename, so a reader sees the old file or the new one, never a part.
+            if (File.Exists(path))
+                File.Replace(temporaryPath, path, null);
+            else
+                File.Move(temporaryPath, path);
         }
 
         public static T Deserialize<T>(string path)

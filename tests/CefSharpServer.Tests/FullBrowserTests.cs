@@ -10,12 +10,13 @@ namespace CefSharpServer.Tests
     public class FullBrowserTests : IDisposable
     {
         private readonly Form Form = new Form();
-        private readonly FullBrowser Browser = new FullBrowser { Dock = DockStyle.Fill, HasProject = true };
+        private readonly FullBrowser Browser;
         private Frame MainFrame => (Frame)Browser.ChromeBrowser.GetMainFrame();
 
         public FullBrowserTests()
         {
             TestHost.Start();
+            Browser = new FullBrowser { Dock = DockStyle.Fill, HasProject = true };
             Form.Controls.Add(Browser);
             Form.Show();
             var initialize = Browser.ScrapingBrowser.Initialize("helium://start", null);

@@ -13,7 +13,7 @@ namespace CefSharpServer.Tests
 {
     public class HandlerTests : IDisposable
     {
-        private readonly OffscreenBrowser Container = new OffscreenBrowser(DummyBrowserContext.Instance);
+        private readonly OffscreenBrowser Container;
         private readonly ScrapingBrowser Browser;
         private readonly List<(LogType Type, string Message)> Log = new List<(LogType, string)>();
         private IWebBrowser WebBrowser => Container.ChromeBrowser;
@@ -21,6 +21,7 @@ namespace CefSharpServer.Tests
         public HandlerTests()
         {
             TestHost.Start();
+            Container = new OffscreenBrowser(DummyBrowserContext.Instance);
             Browser = (ScrapingBrowser)Container.ScrapingBrowser;
             Browser.Logged += (type, message) => Log.Add((type, message));
             Browser.Initialize("helium://start", null).Wait();

@@ -72,6 +72,7 @@ namespace CefSharpServer.Tests
         [Fact]
         public void KeyboardHandlerHandsKeysToTheControl()
         {
+            TestHost.Start();
             using (var form = new Form())
             {
                 var browser = new FullBrowser();

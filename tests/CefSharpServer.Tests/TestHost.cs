@@ -16,7 +16,7 @@ namespace CefSharpServer.Tests
 {
     /// <summary>
     /// Points the browsers' version refresh at the loopback feed before any browser is made, and
-    /// does the engine's part where a test needs it.
+    /// does the engine's part where a test needs it. Tests call Start before they make a browser.
     /// </summary>
     public static class TestHost
     {
@@ -31,6 +31,8 @@ namespace CefSharpServer.Tests
         static TestHost()
         {
             ChromeVersion.CHROME_VERSION_URL = Feed.Url + "/all.json";
+            // A fresh cache keeps the browsers from refreshing it; the version test drives the one refresh.
+            new ChromeVersion.SavedData { Version = FeedVersion, Expiration = DateTime.Now.AddDays(1) }.Save();
         }
 
         public static void Start()

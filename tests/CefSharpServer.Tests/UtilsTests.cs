@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using CefSharpServer.Utils;
 using Xunit;
@@ -16,7 +15,6 @@ namespace CefSharpServer.Tests
         {
             TestHost.Start();
             // The refresh runs once a process; this test is the one that drives it.
-            typeof(ChromeVersion.SavedData).GetField("HasUpdated", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             File.Delete(CachePath);
 
             Assert.Equal("72.0.3626.121", ChromeVersion.GetLatestVersion());
