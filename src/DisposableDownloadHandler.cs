@@ -8,7 +8,7 @@ namespace CefSharpServer
 {
     /// <summary>
     /// Serves one download. It reports the file name through the completion source once the
-    /// download stops progressing.
+    /// download completes, and an error if it stops short of that.
     /// </summary>
     public class DisposableDownloadHandler : IDownloadHandler
     {
@@ -60,6 +60,11 @@ namespace CefSharpServer
                 if (DownloadedFileName == null)
                 {
                     CompletionSource.TrySetException(new Exception("Downloaded file has no name."));
+                    return;
+                }
+                if (downloadItem.IsComplete == false)
+                {
+                    CompletionSource.TrySetException(new Exception("Download did not complete."));
                     return;
                 }
                 CompletionSource.TrySetResult(DownloadedFileName);

@@ -19,8 +19,9 @@ namespace CefSharpServer
 
         private static string RandomString(int length)
         {
-            // Uses a shared unsynchronised Random, so concurrent calls are not coordinated.
-            return new string(Enumerable.Repeat("abcdefghijklmnopqrstuvwxyz0123456789", length).Select(s => s[Random.Next(s.Length)]).ToArray());
+            // Random is not thread-safe, so concurrent calls take turns.
+            lock (Random)
+                return new string(Enumerable.Repeat("abcdefghijklmnopqrstuvwxyz0123456789", length).Select(s => s[Random.Next(s.Length)]).ToArray());
         }
 
         /// <summary>

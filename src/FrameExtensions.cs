@@ -17,8 +17,8 @@ namespace CefSharpServer
             foreach (var frameId in browser.GetFrameIdentifiers())
             {
                 var frame = browser.GetFrame(frameId);
-                // Reference equality; a different wrapper for the same frame would not match.
-                if (frame.Parent == parent)
+                // Compared by identifier, as each lookup gives a new wrapper for the same frame.
+                if (frame.Parent.FrameEquals(parent))
                 {
                     yield return frame;
                 }

@@ -227,7 +227,7 @@ namespace CefSharpServer
                     Tasks.WaitForEvent<IdleChangedEventArgs>( // Browser becomes idle.
                         (h) => IdleChanged += h,
                         (h) => IdleChanged -= h,
-                        ct).ContinueWith((_) => WaitResult.Complete),
+                        ct).ContinueWith((_) => WaitResult.Complete, TaskContinuationOptions.OnlyOnRanToCompletion),
                     Task.Delay(GetEmergencyTimeout(GlobalTimeout)).ContinueWith((_) => WaitResult.TimeOut));// Emergency time out.
             }
         }

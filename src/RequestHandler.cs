@@ -71,7 +71,12 @@ namespace CefSharpServer
                     var emergencyTimeout = LoadingHandler.GetEmergencyTimeout(GlobalTimeout);
                     foreach (var kvp in PendingRequests.ToList())
                         if ((DateTime.Now.Ticks - kvp.Value.time) / TimeSpan.TicksPerMillisecond > emergencyTimeout)
+                        {
                             PendingRequests.Remove(kvp.Key);
+                            RequestsChanged?.Invoke(this, EventArgs.Empty);
+                            if (PendingRequests.Count == 0)
+                                LoadingStateChanged?.Invoke(this, new RequestStateChangedEventArgs(false, "Timed out " + kvp.Value.url));
+                        }
                 }
             }, null, 30_000, 30_000);
         }
@@ -175,7 +180,7 @@ namespace CefSharpServer
                         var requestTime = (DateTime.Now.Ticks - tuple.time) / TimeSpan.TicksPerMillisecond;
 
                         if (Parent.LogRequests)
-                            Parent.Logger?.Log(LogType.Information, RequestToString(tuple.request, response, requestTime));
+                            Parent.Logger?.Log(LogType.Information, RequestToString(request, response, requestTime));
 
                         if (Parent.LongRequestTime > 0 && requestTime > Parent.LongRequestTime)
                             Parent.Logger?.Log(LogType.Warning, $"Long request ({requestTime}ms): {tuple.url}");

@@ -30,9 +30,9 @@ namespace CefSharpServer
                         case "error":
                             {
                                 var query = HttpUtility.ParseQueryString(uri.Query);
-                                var url = query.Get("url");
-                                var code = query.Get("code");
-                                var msg = query.Get("msg");
+                                var url = HttpUtility.HtmlEncode(query.Get("url"));
+                                var code = HttpUtility.HtmlEncode(query.Get("code"));
+                                var msg = HttpUtility.HtmlEncode(query.Get("msg"));
                                 return ResourceHandler.FromString(
                                     @"<!DOCTYPE html><html><head><title>Load Error</title><script>var test = window;</script><style type=""text/css""> body { font-family: Helvetica; color: #222; padding-top: 100px; padding-left: 120px; } h1 { font-size: 40px; } h2 { font-size: 28px; } .link { color: #33a; }</style></head><body><div><h1>Error</h1><h2>Could not load <span class=""link"">" + url + "</span></h2><h2>"+ msg + " (" + code + ")</h2></div></body></html>", null, true);
                             }

@@ -14,8 +14,15 @@ namespace CefSharpServer
 
         private async void DoProcessRequest(ICallback callback)
         {
-            Stream = await GetStream();
-            callback.Continue();
+            try
+            {
+                Stream = await GetStream();
+                callback.Continue();
+            }
+            catch
+            {
+                callback.Cancel();
+            }
         }
 
         public virtual void Cancel()

@@ -19,6 +19,9 @@ namespace CefSharpServer.Utils
         // VkKeyScan packs the key code in the low byte and shift, control and alt flags in bits 0
         // to 2 of the high byte.
         short vkKey = VkKeyScan(ch);
+        // -1 means no key on this layout types the character.
+        if(vkKey == -1)
+          return (Keys)ch;
         Keys vk = (Keys)(vkKey & 0xFF);
         if(!stripModifiers)
         {

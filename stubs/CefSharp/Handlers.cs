@@ -17,6 +17,7 @@ namespace CefSharp
     public interface ICallback
     {
         void Continue();
+        void Cancel();
     }
 
     public interface IRequestCallback

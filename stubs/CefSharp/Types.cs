@@ -68,6 +68,7 @@ namespace CefSharp
     {
         public string SuggestedFileName { get; set; }
         public bool IsInProgress { get; set; }
+        public bool IsComplete { get; set; }
     }
 
     public class JavascriptResponse

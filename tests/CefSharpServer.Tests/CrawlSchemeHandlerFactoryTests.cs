@@ -35,6 +35,12 @@ namespace CefSharpServer.Tests
                 var page = TestHost.Read(Factory.Create(null, null, "https", request), request);
                 Assert.Equal((410, "Gone", "text/plain"), (page.Response.StatusCode, page.Response.StatusText, page.Response.MimeType));
                 Assert.Equal("archived body", page.Body);
+
+                Create("crawl", 11, "crawl://CC-MAIN-2024-10/https://example.com/missing");
+                var missing = new Callback();
+                Create("https", 11, "https://example.com/missing").Open(null, out _, missing);
+                TestHost.Pump(() => missing.Cancelled);
+                Assert.False(missing.Continued);
             }
         }
 

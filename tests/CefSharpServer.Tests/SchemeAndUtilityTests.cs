@@ -29,8 +29,8 @@ namespace CefSharpServer.Tests
             Assert.Equal((true, 8L, true, 59, "IHDR"), (skipping.Skip(8, out var skipped, null), skipped,
                 skipping.Read(new MemoryStream(rest), out var read, new Callback()), read, System.Text.Encoding.ASCII.GetString(rest, 4, 4)));
 
-            var error = Serve("helium://error?url=http%3A%2F%2Fexample.com%2F&code=404&msg=Missing");
-            Assert.Contains("Could not load <span class=\"link\">http://example.com/</span>", error.Body);
+            var error = Serve("helium://error?url=http%3A%2F%2Fexample.com%2F%3Fa%3D1%26b%3D2&code=404&msg=Missing");
+            Assert.Contains("Could not load <span class=\"link\">http://example.com/?a=1&amp;b=2</span>", error.Body);
             Assert.Contains("Missing (404)", error.Body);
 
             Assert.Contains("<title>Starting Page</title>", Serve("helium://start").Body);
@@ -136,10 +136,11 @@ namespace CefSharpServer.Tests
             var first = browser.AddFrame("first", "about:blank", main);
             browser.AddFrame("grandchild", "about:blank", first);
             var second = browser.AddFrame("second", "about:blank", main);
+            var third = browser.AddFrame("third", "about:blank", new CefSharp.Frame(browser, main.Identifier, "", main.Url, null));
 
             var children = main.Children();
-            Assert.Equal(2, children.Count);
-            Assert.Equal(new IFrame[] { first, second }, children);
+            Assert.Equal(3, children.Count);
+            Assert.Equal(new IFrame[] { first, second, third }, children);
 
             Assert.True(first.FrameEquals(browser.GetFrame(first.Identifier)));
             Assert.True(((IFrame)null).FrameEquals(null));

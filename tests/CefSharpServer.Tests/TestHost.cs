@@ -88,6 +88,7 @@ namespace CefSharpServer.Tests
         public bool Continued { get; private set; }
         public object[] Arguments { get; private set; }
         public bool IsDisposed { get; private set; }
+        public bool Cancelled { get; private set; }
 
         private void Record(params object[] arguments)
         {
@@ -99,6 +100,7 @@ namespace CefSharpServer.Tests
         public void Continue(bool allow) => Record(allow);
         public void Continue(string username, string password) => Record(username, password);
         public void Continue(string downloadPath, bool showDialog) => Record(downloadPath, showDialog);
+        public void Cancel() => Cancelled = true;
         public void Dispose() => IsDisposed = true;
     }
 }

@@ -106,8 +106,14 @@ namespace CefSharpServer.Tests
             Assert.True(callback.IsDisposed);
             handler.OnDownloadUpdated(null, null, new DownloadItem { IsInProgress = true }, null);
             Assert.False(completion.Task.IsCompleted);
-            handler.OnDownloadUpdated(null, null, new DownloadItem { IsInProgress = false }, null);
+            handler.OnDownloadUpdated(null, null, new DownloadItem { IsInProgress = false, IsComplete = true }, null);
             Assert.Equal("report (1).pdf", completion.Task.Result);
+
+            var cancelled = new TaskCompletionSource<string>();
+            var cancelledHandler = new DisposableDownloadHandler(Folder, null, cancelled);
+            cancelledHandler.OnBeforeDownload(null, null, new DownloadItem { SuggestedFileName = "report.pdf" }, new Callback());
+            cancelledHandler.OnDownloadUpdated(null, null, new DownloadItem { IsInProgress = false }, null);
+            Assert.Equal("Download did not complete.", cancelled.Task.Exception.InnerException.Message);
 
             var failed = new TaskCompletionSource<string>();
             new DisposableDownloadHandler(Folder, null, failed).OnDownloadUpdated(null, null, new DownloadItem(), null);
