@@ -14,7 +14,7 @@ namespace CefSharpServer
         /// <summary>
         /// Characters that are invalid in a file name, used for splitting.
         /// </summary>
-        private static readonly char[] IllegarChars = Path.GetInvalidFileNameChars();
+        private static readonly char[] IllegalChars = Path.GetInvalidFileNameChars();
         private static readonly Random Random = new Random();
 
         private static string RandomString(int length)
@@ -68,7 +68,7 @@ namespace CefSharpServer
         private static string GetSafeFilename(string filename)
         {
             // Each run of invalid characters becomes one "_", for example "a/b" gives "a_b".
-            var badPartRemoved = string.Join("_", (filename ?? "").Split(IllegarChars)).Trim();
+            var badPartRemoved = string.Join("_", (filename ?? "").Split(IllegalChars)).Trim();
             // An empty or null name gets 12 random characters.
             var realFileName = badPartRemoved == "" ? RandomString(12) : badPartRemoved;
             // Keeps the last 240 characters, so the extension survives.

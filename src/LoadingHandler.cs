@@ -70,7 +70,7 @@ namespace CefSharpServer
         }
 
         /// <summary>
-        /// Child's idle changes will fire this handler's events.
+        /// Keeps the child busy while this handler is busy.
         /// </summary>
         /// <param name="child">Child Loading Handler.</param>
         public void PropagateTo(LoadingHandler child)

@@ -46,7 +46,7 @@ namespace CefSharpServer
         {
             ChromeBrowser.CreateBrowser();
             ChromeBrowser.Size = DefaultSize;
-            ChromeBrowser.JsDialogHandler = new OffscreenJsDialgHandler(this);
+            ChromeBrowser.JsDialogHandler = new OffscreenJsDialogHandler(this);
 
             return InitializedTaskSource.Task;
         }

@@ -125,7 +125,7 @@ namespace CefSharpServer.Utils
     private const string DEFAULT_VERSION = "72.0.3626.121";
     private const string DEFAULT_EXPIRATION = "2019-03-22T00:03:01.0754234-05:00";
 
-    private static async Task<List<Welcome>> GetChromeData()
+    private static async Task<List<OsVersions>> GetChromeData()
     {
       using(var client = new HttpClient())
       {
@@ -133,12 +133,12 @@ namespace CefSharpServer.Utils
         // refresh task.
         client.Timeout = TimeSpan.FromSeconds(TIMEOUT_SEC);
         var jsonResponse = await client.GetStringAsync(CHROME_VERSION_URL);
-        var result = JsonConvert.DeserializeObject<List<Welcome>>(jsonResponse);
+        var result = JsonConvert.DeserializeObject<List<OsVersions>>(jsonResponse);
         return result;
       }
     }
 
-    private class Welcome
+    private class OsVersions
     {
       [JsonProperty("os", NullValueHandling = NullValueHandling.Ignore)]
       public string Os { get; set; }

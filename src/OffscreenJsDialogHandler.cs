@@ -7,11 +7,11 @@ namespace CefSharpServer
     /// <summary>
     /// Javascript dialog handler (don't want no dialogs).
     /// </summary>
-    public class OffscreenJsDialgHandler : IJsDialogHandler
+    public class OffscreenJsDialogHandler : IJsDialogHandler
     {
         private readonly IBrowserContainer BrowserContainer;
 
-        public OffscreenJsDialgHandler(IBrowserContainer browserContainer)
+        public OffscreenJsDialogHandler(IBrowserContainer browserContainer)
         {
             BrowserContainer = browserContainer;
         }
