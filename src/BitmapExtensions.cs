@@ -11,14 +11,11 @@ namespace CefSharpServer
         /// </summary>
         public static string ToBase64(this Bitmap bitmap)
         {
-            string answer;
             using (MemoryStream stream = new MemoryStream())
             {
                 bitmap.Save(stream, ImageFormat.Png);
-                var bytes = stream.ToArray();
-                answer = System.Convert.ToBase64String(bytes);
+                return System.Convert.ToBase64String(stream.ToArray());
             }
-            return answer;
         }
     }
 }

@@ -19,10 +19,9 @@ namespace CefSharpServer
         public CommonCrawlResourceHandler(Task<CommonCrawlPage> pageTask)
         {
             DoGetStream = async () =>{
-                var page = await pageTask;
                 // Page is only assigned once the task completes. GetResponseHeaders depends on
                 // GetStream having run first, or Page is null.
-                Page = page;
+                Page = await pageTask;
                 return new MemoryStream(UTF8Encoding.UTF8.GetBytes(Page.Warc.Content));
             };
         }

@@ -13,13 +13,7 @@ namespace CefSharpServer
 
         static FakeImageResourceHandler()
         {
-            // The PNG bytes are stored as ints and narrowed to bytes below.
-            var ints = new int[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 1, 0, 0, 0, 1, 8, 0, 0, 0, 0, 58, 126, 155, 85, 0, 0, 0, 10, 73, 68, 65, 84, 120, 156, 99, 250, 15, 0, 1, 5, 1, 2, 207, 160, 46, 205, 0, 0, 0, 0, 73, 69, 78, 68, 174, 66, 96, 130 };
-            Bytes = new byte[ints.Length];
-            for (int i = 0; i < ints.Length; i++)
-            {
-                Bytes[i] = (byte)ints[i];
-            }
+            Bytes = new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 1, 0, 0, 0, 1, 8, 0, 0, 0, 0, 58, 126, 155, 85, 0, 0, 0, 10, 73, 68, 65, 84, 120, 156, 99, 250, 15, 0, 1, 5, 1, 2, 207, 160, 46, 205, 0, 0, 0, 0, 73, 69, 78, 68, 174, 66, 96, 130 };
         }
 
         protected override Task<Stream> GetStream()

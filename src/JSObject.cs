@@ -199,7 +199,7 @@ namespace CefSharpServer
 
         public void log(string msg, int severity, bool global)
         {
-            Logger.Log((IThreadLogger)Browser, Enum.IsDefined(typeof(LogType), severity) ? (LogType)severity : LogType.Debug, msg);
+            Logger.Log(Browser, Enum.IsDefined(typeof(LogType), severity) ? (LogType)severity : LogType.Debug, msg);
 
             if(global)
                 SimpleLog.Log(msg, Enum.IsDefined(typeof(SimpleLog.Severity), severity) ? (SimpleLog.Severity)severity : SimpleLog.Severity.Message);
@@ -329,7 +329,7 @@ namespace CefSharpServer
 
         public double generateUniqueId()
         {
-            return (double)System.Threading.Interlocked.Increment(ref UniqueId);
+            return System.Threading.Interlocked.Increment(ref UniqueId);
         }
         #endregion
 

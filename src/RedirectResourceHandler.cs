@@ -20,8 +20,7 @@ namespace CefSharpServer
         {
             DoGetStream = async () =>
             {
-                var redirectUrl = await redirectUrlTask;
-                RedirectUrl = redirectUrl;
+                RedirectUrl = await redirectUrlTask;
 
                 return RedirectUrl == null ? new MemoryStream(Encoding.UTF8.GetBytes("Page not found.")) : null;
             };

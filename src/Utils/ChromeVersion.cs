@@ -133,8 +133,7 @@ namespace CefSharpServer.Utils
         // refresh task.
         client.Timeout = TimeSpan.FromSeconds(TIMEOUT_SEC);
         var jsonResponse = await client.GetStringAsync(CHROME_VERSION_URL);
-        var result = JsonConvert.DeserializeObject<List<OsVersions>>(jsonResponse);
-        return result;
+        return JsonConvert.DeserializeObject<List<OsVersions>>(jsonResponse);
       }
     }
 

@@ -115,7 +115,7 @@ namespace CefSharpShared.Utils
             string param = Parameters[name];
             if (param != null)
             {
-                result = (T)Convert.ChangeType(param, typeof(T)); ;
+                result = (T)Convert.ChangeType(param, typeof(T));
                 return true;
             }
             result = default(T);
